@@ -168,7 +168,7 @@ namespace TvClient
                         {
                             IsConnected = false;
                             Logger.Error(string.Format("Could not connect to TV {0}, Response: {1},  exception: {2}", TvNumber, response, ex));
-                            ErrorPublisher.Raise(this, ErrorCodes.TVNOTREACHABLE, TvNumber);
+                            ErrorPublisher.Raise(this, ErrorCodes.TvComm, TvNumber);
                         }
                     }
                 });

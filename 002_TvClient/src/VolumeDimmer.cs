@@ -91,7 +91,7 @@ namespace TvClient
             catch (Exception exception)
             {
                 Logger.Error("DimmerSetVisibleBrightness ex: " + exception);
-                ErrorPublisher.Raise(this, ErrorCodes.SETVOLUME,_tvControl.TvNumber);
+                ErrorPublisher.Raise(this, ErrorCodes.ExecuteCmd,_tvControl.TvNumber);
             }
         }
 

@@ -72,7 +72,7 @@ namespace TvClient.Controls
             catch (Exception exception)
             {
                 Logger.Error(exception.Message);
-                ErrorInformationHandler.ErrorPublisher.Raise(this, ErrorCodes.OSDSEND, _tvConnector.TvNumber);
+                ErrorInformationHandler.ErrorPublisher.Raise(this, ErrorCodes.ExecuteCmd, _tvConnector.TvNumber);
             }
         }
     }

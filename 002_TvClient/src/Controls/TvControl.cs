@@ -235,7 +235,7 @@ namespace TvClient.Controls
             if (string.IsNullOrEmpty(channelLocator))
             {
                 //Publish error
-                ErrorPublisher.Raise(this, ErrorCodes.SetChannel, TvNumber);
+                ErrorPublisher.Raise(this, ErrorCodes.CouldNotZap, TvNumber);
                 // An empty string tells the caller the zap failed; the error has already been
                 // published.
                 return string.Empty;
@@ -316,7 +316,7 @@ namespace TvClient.Controls
             }
             else
             {
-                ErrorPublisher.Raise(this, ErrorCodes.InvalidSourceNumber, TvNumber);
+                ErrorPublisher.Raise(this, ErrorCodes.SrcOutOfRng, TvNumber);
             }
         }
 
@@ -356,7 +356,7 @@ namespace TvClient.Controls
             }
             if (!_parentalLock.SetParentalLockAgeRelated(pin, lockingValue != 0, lockingValue, action))
             {
-                ErrorPublisher.Raise(this, ErrorCodes.SetParentalLockAgeRelated, TvNumber);
+                ErrorPublisher.Raise(this, ErrorCodes.ParentLock, TvNumber);
             }
         }
         #endregion
@@ -371,7 +371,7 @@ namespace TvClient.Controls
         {
             if (!_startApplicationControl.StartApplication(url))
             {
-                ErrorPublisher.Raise(this, ErrorCodes.StartApplication, TvNumber);
+                ErrorPublisher.Raise(this, ErrorCodes.ExecuteCmd, TvNumber);
             }
         }
         #endregion

@@ -47,7 +47,7 @@ namespace TvClient.Controls
             {
                 if (IsTimedOutException(exception))
                 {
-                    ErrorPublisher.Raise(this, ErrorCodes.TVNOTREACHABLE, _tvNumber);
+                    ErrorPublisher.Raise(this, ErrorCodes.TvComm, _tvNumber);
                 }
                 Logger.Error("InjectRCKey rcKeyValue=" + rcKeyValue + " IP: " + Ip + exception.Message);
                 throw new Exception("InjectRCKey " + exception.ToString());
@@ -74,7 +74,7 @@ namespace TvClient.Controls
             catch (Exception e)
             {
                 Logger.Info("Raise error is called");
-                ErrorPublisher.Raise(this, ErrorCodes.TVNOTREACHABLE, _tvNumber);  
+                ErrorPublisher.Raise(this, ErrorCodes.TvComm, _tvNumber);  
                 Logger.Error(string.Format("GetResponseResult Response: {0} exception: {1}", response, e.Message));
                 throw;
             }
