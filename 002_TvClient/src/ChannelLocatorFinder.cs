@@ -17,7 +17,7 @@ namespace TvClient
     public class ChannelLocatorFinder : TvHttpClient
     {
         private static readonly ILog Logger = LogManager.GetLogger("ChannelLocatorFinder");
-        private static readonly string Xmlns = "urn:loewe.de:RemoteTV:Tablet";
+        internal static readonly string Xmlns = "urn:loewe.de:RemoteTV:Tablet";
 
         private readonly string _channelListName;
         private readonly uint _value;

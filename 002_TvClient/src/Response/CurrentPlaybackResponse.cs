@@ -16,7 +16,7 @@ namespace TvClient.Response
         /// </summary>
         public string GetMode(XmlDocument xmlDocument)
         {
-            var node = xmlDocument.GetElementsByTagName("Mode", "urn:belrezo.de:RemoteTV:Tablet");
+            var node = xmlDocument.GetElementsByTagName("Mode", ChannelLocatorFinder.Xmlns);
             if (node.Count < 1)
             {
                 var exceptionMsg = string.Format("Unable to parse xml: Could not get the element {0} form the TV response {1}", "Source or Mode" , xmlDocument.InnerText);

@@ -20,7 +20,7 @@ namespace TvClient.Response
         /// </summary>
         protected string GetElement(string elementName, XmlDocument xmlDocument)
         {
-            var node = xmlDocument.GetElementsByTagName(elementName, "urn:belrezo.de:RemoteTV:Tablet");
+            var node = xmlDocument.GetElementsByTagName(elementName, ChannelLocatorFinder.Xmlns);
             if (node.Count < 1)
             {
                 var exceptionMsg = string.Format("Unable to parse xml: Could not get the element {0} form the TV response {1}", elementName, xmlDocument.InnerText);
