@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using ErrorInformationHandler;
+using TvClient.Controls;
 using TvStandIn;
 using Xunit;
 
@@ -23,6 +24,7 @@ namespace TvClient.Tests
 
         protected TvTest()
         {
+            WakeOnLAN.TargetAddress = IPAddress.Loopback;
             Tv.Start();
             ErrorPublisher.WriteErrorOnCoEventHandler += RecordError;
         }
@@ -61,6 +63,27 @@ namespace TvClient.Tests
         {
             lock (Errors)
                 return Errors.FindAll(e => e.ErrorCode == code).Count;
+        }
+    }
+
+    /// <summary>
+    /// Joins a TvControl to a paired connector, as the bridge does.
+    /// </summary>
+    public abstract class TvControlTest : TvTest
+    {
+        protected readonly TvConnector Connector;
+        protected readonly TvControl Control;
+
+        protected TvControlTest()
+        {
+            Connector = Pair(1);
+            Control = new TvControl(Connector);
+        }
+
+        public override void Dispose()
+        {
+            Control.Dispose();
+            base.Dispose();
         }
     }
 }

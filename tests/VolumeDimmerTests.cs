@@ -1,25 +1,11 @@
 using System;
 using System.Threading;
-using TvClient.Controls;
 using Xunit;
 
 namespace TvClient.Tests
 {
-    public class VolumeDimmerTests : TvTest
+    public class VolumeDimmerTests : TvControlTest
     {
-        private readonly TvControl _control;
-
-        public VolumeDimmerTests()
-        {
-            _control = new TvControl(Pair(1));
-        }
-
-        public override void Dispose()
-        {
-            _control.Dispose();
-            base.Dispose();
-        }
-
         /// <summary>
         /// Sends a relative code and returns the brightness that DimmingFinished carries, or -1
         /// when no run ends within the time given.
@@ -33,69 +19,69 @@ namespace TvClient.Tests
                 finished = ((DimmingFinishedArgs)args).Brightness;
                 done.Set();
             };
-            _control.VolumeDimmer.DimmingFinished += handler;
-            _control.SetRelativeVolume(code);
+            Control.VolumeDimmer.DimmingFinished += handler;
+            Control.SetRelativeVolume(code);
             if (stopAfterMilliseconds > 0)
             {
                 Thread.Sleep(stopAfterMilliseconds);
-                _control.SetRelativeVolume(0x08);
+                Control.SetRelativeVolume(0x08);
             }
             done.Wait(milliseconds);
-            _control.VolumeDimmer.DimmingFinished -= handler;
+            Control.VolumeDimmer.DimmingFinished -= handler;
             return finished;
         }
 
         [Fact]
         public void TvControlOfAPairedConnectorHasADimmer()
         {
-            Assert.NotNull(_control.VolumeDimmer);
+            Assert.NotNull(Control.VolumeDimmer);
         }
 
         [Fact]
         public void UpCodeRaisesTheVolumeByAQuarter()
         {
-            var start = _control.GetVolume();
+            var start = Control.GetVolume();
             var finished = Dim(0x0B);
             Assert.Equal(start + 64, finished);
-            Assert.Equal(finished, (int)_control.GetVolume());
+            Assert.Equal(finished, (int)Control.GetVolume());
         }
 
         [Fact]
         public void DownCodeLowersTheVolume()
         {
-            var start = _control.SetVolume(200);
+            var start = Control.SetVolume(200);
             var finished = Dim(0x03);
             Assert.Equal(start - 64, finished);
-            Assert.Equal(finished, (int)_control.GetVolume());
+            Assert.Equal(finished, (int)Control.GetVolume());
         }
 
         [Fact]
         public void StopCodeEndsTheRunWhereItIs()
         {
-            var start = _control.GetVolume();
+            var start = Control.GetVolume();
             var finished = Dim(0x09, stopAfterMilliseconds: 700);
             Assert.InRange(finished, start + 5, 254);
             Thread.Sleep(400);
-            Assert.Equal(finished, (int)_control.GetVolume());
+            Assert.Equal(finished, (int)Control.GetVolume());
         }
 
         [Fact]
         public void WhileMutedOnlyUpCodesArePassedOn()
         {
-            var start = _control.GetVolume();
-            _control.Mute(true);
+            var start = Control.GetVolume();
+            Control.Mute(true);
             Assert.Equal(-1, Dim(0x03, milliseconds: 600));
-            Assert.Equal(start, _control.GetVolume());
+            Assert.Equal(start, Control.GetVolume());
             Assert.Equal(start + 64, Dim(0x0B));
-            Assert.False(_control.IsMute());
+            Assert.False(Control.IsMute());
         }
 
         [Fact]
         public void DisposeDestroysTheDimmerOnce()
         {
-            _control.Dispose();
-            Assert.Null(_control.VolumeDimmer);
-            _control.Dispose();
+            Control.Dispose();
+            Assert.Null(Control.VolumeDimmer);
+            Control.Dispose();
         }
     }
 }

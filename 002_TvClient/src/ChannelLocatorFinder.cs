@@ -121,12 +121,11 @@ namespace TvClient
                 return null;
             }
 
-            // Index value - 1 is applied to the reply again; if the TV returns only the single
-            // requested item, any channel above 1 runs past the end, and ElementAt throws instead
-            // of returning null.
+            // GetChannelList asked the TV for just the entry at index value - 1, so the reply's
+            // first entry is the channel.
             var resultItemReference =
                 elementsByTagName.Cast<XmlElement>()
-                    .ElementAt(Convert.ToInt32(_value - 1));
+                    .First();
 
             if (resultItemReference == null)
             {

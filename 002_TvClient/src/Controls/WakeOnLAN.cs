@@ -9,8 +9,13 @@ namespace TvClient.Controls
     public static class WakeOnLAN
     {
         /// <summary>
-        /// WOL packet is sent as UDP broadcast (port 9), hence
-        /// there is no need to know remote machine's IP.
+        /// The address that the packet goes to; by default the UDP broadcast, hence there is no
+        /// need to know the remote machine's IP.
+        /// </summary>
+        public static IPAddress TargetAddress { get; set; } = IPAddress.Broadcast;
+
+        /// <summary>
+        /// WOL packet is sent to TargetAddress on UDP port 9.
         /// </summary>
         public static void SendMagicPacket(byte[] macAddress)
         {
@@ -18,7 +23,7 @@ namespace TvClient.Controls
             {
                 // Connect on UDP only sets the default target for Send; nothing is exchanged with
                 // the network.
-                client.Connect(IPAddress.Broadcast, 9);
+                client.Connect(TargetAddress, 9);
                 //magic packet has a 102 Byte length sequence
                 var packet = new byte[102];
                 //starts with FF FF FF FF FF FF
