@@ -212,12 +212,12 @@ namespace TvStandIn
                     return new[] { e("SW-Version", _softwareVersion), e("MAC-Address", _macAddress) };
                 case "SetMute":
                     Muted = value("Value") == "1";
-                    return e("Value", Muted ? "1" : "0");
+                    goto case "GetMute";
                 case "GetMute":
                     return e("Value", Muted ? "1" : "0");
                 case "SetVolume":
                     Volume = int.Parse(value("Value")) / 10000;
-                    return e("Value", Volume * 10000);
+                    goto case "GetVolume";
                 case "GetVolume":
                     return e("Value", Volume * 10000);
                 case "GetCurrentStatus":
@@ -229,7 +229,7 @@ namespace TvStandIn
                         WolEnable = value("Value") == "1";
                     if (value("Name") == "WolInteractive")
                         WolInteractive = value("Value") == "1";
-                    return new[] { e("WolEnable", WolEnable ? "1" : "0"), e("WolInteractive", WolInteractive ? "1" : "0") };
+                    goto case "GetSettings";
                 case "GetSettings":
                     return new[] { e("WolEnable", WolEnable ? "1" : "0"), e("WolInteractive", WolInteractive ? "1" : "0") };
                 case "GetListOfChannelLists":
