@@ -40,6 +40,7 @@ namespace TvClient.Tests
             var provider = new SourceInfoProvider();
             Assert.Equal(0x77, provider.GetTvSourceRcValue(SourceInfoProvider.KnxSources.Hdmi1));
             Assert.Equal("7", provider.GetTvSourceValue("PC IN"));
+            Assert.Equal("9", provider.GetTvSourceValue("COMP"));
             Assert.Equal(string.Empty, provider.GetTvSourceValue(null));
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => provider.GetTvSourceValue("hdmi1"));
         }

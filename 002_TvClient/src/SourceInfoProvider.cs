@@ -94,10 +94,10 @@ namespace TvClient
             _sourceNameToSourceNumberMap.Add("AV2", KnxSources.Av2);
             _sourceNameToSourceNumberMap.Add("AV3", KnxSources.Av3);
             _sourceNameToSourceNumberMap.Add("AVS", KnxSources.Avs);
-            // The display name "PC IN" maps to Vga, and "ANALOG" maps to Video; Comp has no name
-            // entry.
+            // The display name "PC IN" maps to Vga, and "ANALOG" maps to Video.
             _sourceNameToSourceNumberMap.Add("PC IN", KnxSources.Vga);
             _sourceNameToSourceNumberMap.Add("HDMI1", KnxSources.Hdmi1);
+            _sourceNameToSourceNumberMap.Add("COMP", KnxSources.Comp);
             _sourceNameToSourceNumberMap.Add("HDMI2", KnxSources.Hdmi2);
             _sourceNameToSourceNumberMap.Add("HDMI3", KnxSources.Hdmi3);
             _sourceNameToSourceNumberMap.Add("HDMI4", KnxSources.Hdmi4);

@@ -27,7 +27,7 @@ namespace TvClient.Controls
         }
 
         /// <summary>
-        /// An empty reply returns false. A socket timeout also raises TVNOTREACHABLE, and every
+        /// An empty reply returns false. A socket timeout also raises TvComm, and every
         /// exception is rethrown wrapped.
         /// </summary>
         public bool InjectRCKey(string rcKeyValue)
@@ -55,7 +55,7 @@ namespace TvClient.Controls
         }
 
         /// <summary>
-        /// Any failure, including XML that does not parse, raises TVNOTREACHABLE before the
+        /// Any failure, including XML that does not parse, raises TvComm before the
         /// exception is rethrown unchanged.
         /// </summary>
         public XmlDocument GetResponseResult(RequestType requestType, string soapAction)
