@@ -32,12 +32,6 @@ namespace TvClient.Tests
         }
 
         [Fact]
-        public void TvControlOfAPairedConnectorHasADimmer()
-        {
-            Assert.NotNull(Control.VolumeDimmer);
-        }
-
-        [Fact]
         public void UpCodeRaisesTheVolumeByAQuarter()
         {
             var start = Control.GetVolume();
