@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ErrorInformationHandler;
 using TvClient.Controls;
+using TvStandIn;
 using Xunit;
 
 namespace TvClient.Tests
@@ -215,6 +218,24 @@ namespace TvClient.Tests
             Tv.Dispose();
             Assert.ThrowsAny<Exception>(() => Control.GetCurrentChannelNumber());
             Assert.Equal(1, ErrorCount(ErrorCodes.TvComm));
+        }
+
+        [Fact]
+        public void RcKeyToATvThatDoesNotAnswerRaisesTvComm()
+        {
+            Tv.Dispose();
+            var silentTv = new TcpListener(IPAddress.Loopback, StandInTv.Port);
+            silentTv.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            silentTv.Start();
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Control.InjectRawRcCode(42));
+                Assert.Equal(1, ErrorCount(ErrorCodes.TvComm));
+            }
+            finally
+            {
+                silentTv.Stop();
+            }
         }
     }
 }

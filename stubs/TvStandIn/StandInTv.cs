@@ -132,8 +132,10 @@ namespace TvStandIn
                         data.AddRange(buffer.Take(read));
                     }
 
+                    var action = Regex.Match(Encoding.Latin1.GetString(data.ToArray(), 0, headerEnd),
+                                             @"SOAPAction:\s*""?([^""\r\n]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
                     string reply;
-                    try { reply = Answer(Encoding.UTF8.GetString(data.ToArray(), headerEnd + 4, length)); }
+                    try { reply = Answer(action, Encoding.UTF8.GetString(data.ToArray(), headerEnd + 4, length)); }
                     catch (Exception ex) { Console.WriteLine("refused: " + ex.Message); reply = null; }
                     var body = Encoding.UTF8.GetBytes(reply ?? string.Empty);
                     var head = Encoding.ASCII.GetBytes((reply == null ? "HTTP/1.1 403 Forbidden" : "HTTP/1.1 200 OK") +
@@ -150,13 +152,16 @@ namespace TvStandIn
 
         /// <summary>
         /// Picks the operation from the body's element and returns the reply envelope, in the
-        /// namespace that the request declares, or null where the request is refused.
+        /// namespace that the request declares, or null where the request is refused. A SOAPAction
+        /// header that names another operation than the body is refused.
         /// </summary>
-        private string Answer(string request)
+        private string Answer(string action, string request)
         {
             var operation = XDocument.Parse(request).Descendants().First(e => e.Name.LocalName == "Body").Elements().First();
             var ns = operation.Name.Namespace;
             var name = operation.Name.LocalName;
+            if (action != name)
+                throw new InvalidOperationException("SOAPAction " + action + " does not name the body's " + name);
             XElement Find(string localName) => operation.Descendants().FirstOrDefault(e => e.Name.LocalName == localName);
             string Value(string localName) => Find(localName)?.Value;
             string Attribute(string element, string attribute) => (string)Find(element)?.Attribute(attribute);

@@ -23,32 +23,23 @@ namespace TvClient.Controls
             }
             catch (Exception exception)
             {
-                // Only the message is kept here, so the original exception is not attached as an
-                // inner exception.
-                throw new Exception("SendHttpPOST did not function:" + exception.Message);
+                // The original exception is kept as the inner exception, so IsTimedOutException can
+                // find a timeout.
+                throw new Exception("SendHttpPOST did not function:" + exception.Message, exception);
             }
         }
 
         /// <summary>
-        /// Looks for a SocketException with TimedOut exactly three levels down the inner-exception
-        /// chain. A timeout at any other depth returns false.
+        /// Looks for a SocketException with TimedOut at the bottom of the inner-exception chain.
         /// </summary>
         public bool IsTimedOutException(Exception exception)
         {
-            var innerException = exception.InnerException;
-            if (innerException != null)
+            var socketException = exception.GetBaseException() as SocketException;
+            if (socketException != null &&
+                socketException.SocketErrorCode == SocketError.TimedOut)
             {
-                var innerInnerException = innerException.InnerException;
-                if (innerInnerException != null)
-                {
-                    var socketException = innerInnerException.InnerException as SocketException;
-                    if (socketException != null &&
-                        socketException.SocketErrorCode == SocketError.TimedOut)
-                    {
-                        Logger.Error("Socket exception socket TimedOut error :" + exception.Message);
-                        return true;
-                    }
-                }
+                Logger.Error("Socket exception socket TimedOut error :" + exception.Message);
+                return true;
             }
             return false;
         }

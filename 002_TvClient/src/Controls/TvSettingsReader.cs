@@ -65,7 +65,7 @@ namespace TvClient.Controls
             try
             {
                 var deactivateWolInteractive = this.ContentStringProvider.SetSettingString("WolInteractive", 0);
-                var response = SendRequest(new StringContent(deactivateWolInteractive), RequestType.GetSettings.ToString(), Ip);
+                var response = SendRequest(new StringContent(deactivateWolInteractive), "SetSetting", Ip);
 
                 var xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
