@@ -38,6 +38,7 @@ namespace TvClient
         /// more than once without effect.
         /// </summary>
         private IntPtr _Dimmer = IntPtr.Zero;
+        private IntPtr _dimmerUserPtr = IntPtr.Zero;
 
         [DllImport("IscKnxDimmer.dll", CallingConvention = CallingConvention.Cdecl)]
         static extern IntPtr IscKnxDimmer_Create(byte brightnessStep, uint brightnessStepDelayMilliseconds, byte initialOnOffState, SetVisibleBrightnessUnmanagedDelegate fnSetVisibleBrightness, GetVisibleBrightnessUnmanagedDelegate fnGetVisibleBrightness, UpdateKnxStatusUnmanagedDelegate fnUpdateKnxStatus, IntPtr user);
@@ -70,9 +71,9 @@ namespace TvClient
 	  	    DimmerUser dimmerUser;
 		    dimmerUser.visibleBrightness = 0;
 		    dimmerUser.lastKnxBrightness = 0;
-            // The user block is allocated in unmanaged memory and handed to the dimmer; nothing
-            // here ever frees it.
-            IntPtr dimmerUserPtr = Marshal.AllocHGlobal(Marshal.SizeOf(dimmerUser));
+            // The user block is allocated in unmanaged memory and handed to the dimmer; it is freed
+            // when the create fails or after the dimmer is destroyed.
+            IntPtr dimmerUserPtr = _dimmerUserPtr = Marshal.AllocHGlobal(Marshal.SizeOf(dimmerUser));
             fnSetVisibleBrightness = setVisibleBrightness;
             fnGetVisibleBrightness = getVisibleBrightness;
             fnUpdateKnxStatus = updateKnxStatus;
@@ -88,6 +89,7 @@ namespace TvClient
 		    if (_Dimmer == IntPtr.Zero)
 		    {
                 Logger.Error("ETS Channel Dimmer couldnt be created.");
+                Marshal.FreeHGlobal(dimmerUserPtr);
                 throw new ArgumentException("The Dimmer couldnt be created ");
 		    }
 	    }
@@ -114,6 +116,7 @@ namespace TvClient
 			    byte waitToFinish = 1;
 			    IscKnxDimmer_Destroy(_Dimmer, waitToFinish);
 			    _Dimmer = IntPtr.Zero;
+			    Marshal.FreeHGlobal(_dimmerUserPtr);
 		    }
 	    }  
     }

@@ -155,7 +155,7 @@ namespace TvClient
                             IsConnected = true;
                             GetDnsAddresses();
                             Logger.InfoFormat("NotifyInitialisation connection established with TV{0}, Cfid={1}, ClientId={2}, IP={3}, TV host name={4}",
-                                              TvNumber, Cfid, clientId, TvIp.ToString(), TvHostname);
+                                              TvNumber, Cfid, ClientId, TvIp.ToString(), TvHostname);
                             NotifyInitialisation(this, TvNumber);
                         }
 

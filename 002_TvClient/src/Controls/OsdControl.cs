@@ -26,22 +26,20 @@ namespace TvClient.Controls
         }
 
         /// <summary>
-        /// The _task check happens outside the lock. Text appended after the pending send has taken
-        /// the buffer starts the next batch.
+        /// Text appended after the pending send has taken the buffer starts the next batch.
         /// </summary>
         public void DisplayAllOsdText(string text)
         {
             lock (_lock)
             {
                _text += text;
+               if(_task == null)
+                   _task = Task.Factory.StartNew(() =>
+                   {
+                       System.Threading.Thread.Sleep(500);
+                       DisplayOsdText();
+                   });
             }
-            if(_task == null)
-                _task = Task.Factory.StartNew(() =>
-                {
-                    System.Threading.Thread.Sleep(500);
-                    DisplayOsdText();
-                });
-                              
         }
         /// <summary>
         /// The buffer is taken and cleared, and the task reset, under one lock, so no appended text
