@@ -20,13 +20,13 @@ namespace TvClient.Controls
         public string SendHttpPOST(IPAddress ip, string soapAction, string body)
         {
             var bodyByte = Encoding.UTF8.GetBytes(body);
-            var newLine = "\r\n\r\n";
+            var headerEnd = "\r\n\r\n";
             // Raw HTTP/1.1 header built by hand; the blank line at the end divides header from
             // body, and Content-Length counts UTF-8 bytes, not characters.
-            var bodyIntermediate = "POST /loewe_tablet_0001  HTTP/1.1\r\nSOAPAction: " + soapAction +
-                                   "\r\nHost: " + ip +
-                                   "\r\nConnection: Keep-Alive\r\nAccept-Encoding: gzip,deflate\r\nContent-Type: text/xml;charset=UTF-8\r\nContent-Length: " +
-                                   bodyByte.Length + newLine;
+            var header = "POST /loewe_tablet_0001  HTTP/1.1\r\nSOAPAction: " + soapAction +
+                         "\r\nHost: " + ip +
+                         "\r\nConnection: Keep-Alive\r\nAccept-Encoding: gzip,deflate\r\nContent-Type: text/xml;charset=UTF-8\r\nContent-Length: " +
+                         bodyByte.Length + headerEnd;
             using (var tcpClient = new TcpClient())
             {
                 tcpClient.SendTimeout = 2000;
@@ -54,8 +54,6 @@ namespace TvClient.Controls
                     tcpStream.ReadTimeout = 2000;
                     tcpStream.WriteTimeout = 2000;
 
-                    var header = bodyIntermediate;
-
                     // Header and body go out in one write.
                     bodyByte = Encoding.UTF8.GetBytes(header + body);
                     //http Post with body + header
@@ -78,7 +76,7 @@ namespace TvClient.Controls
                         }
                         totalBytes += bytes;
                         content = Encoding.UTF8.GetString(bodyByte, 0, totalBytes);
-                    } while (!content.Contains(newLine));
+                    } while (!content.Contains(headerEnd));
 
                     // Any response without "200 OK" gives an empty string instead of an error.
                     if (content.Contains("200 OK"))
@@ -94,11 +92,11 @@ namespace TvClient.Controls
 
                         // Body bytes that arrived with the header are copied to the start of
                         // responseBody before the remaining bytes are read.
-                        if (content.IndexOf(newLine) + newLine.Length != content.Length)
+                        if (content.IndexOf(headerEnd) + headerEnd.Length != content.Length)
                         {
-                            var index1 = content.IndexOf(newLine) + newLine.Length;
-                            Array.Copy(bodyByte, index1, responseBody, 0, totalBytes - index1);
-                            totalBytes -= index1;
+                            var bodyStart = content.IndexOf(headerEnd) + headerEnd.Length;
+                            Array.Copy(bodyByte, bodyStart, responseBody, 0, totalBytes - bodyStart);
+                            totalBytes -= bodyStart;
                         }
                         else
                         {
