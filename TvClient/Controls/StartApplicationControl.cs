@@ -24,8 +24,8 @@ namespace TvClient.Controls
              try
              {
                  var safeUrl = HttpUtility.HtmlEncode(url);
-                 var changeSource = this.ContentStringProvider.SetStartApplication(safeUrl);
-                 var response = SendRequest(new StringContent(changeSource), "ZapToApplication", Ip);
+                 var zapToApplication = this.ContentStringProvider.SetStartApplication(safeUrl);
+                 var response = SendRequest(new StringContent(zapToApplication), "ZapToApplication", Ip);
                  var doc = new XmlDocument();
                  doc.XmlResolver = null;
                  doc.LoadXml(response);

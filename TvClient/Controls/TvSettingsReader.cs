@@ -39,8 +39,8 @@ namespace TvClient.Controls
         {
             try
             {
-                var getDeviceData = this.ContentStringProvider.GetValueContentString(RequestType.GetSettings);
-                var response = SendRequest(new StringContent(getDeviceData), RequestType.GetSettings.ToString(), Ip);
+                var getSettings = this.ContentStringProvider.GetValueContentString(RequestType.GetSettings);
+                var response = SendRequest(new StringContent(getSettings), RequestType.GetSettings.ToString(), Ip);
 
                 var xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
