@@ -30,7 +30,6 @@ namespace TvClient
             {
                 _dimmer = new KNXDimmerWrapper();
                 _tvControl = tvControl;
-                var setVisibleBrightnessDelegate = new SetVisibleBrightnessDelegate(DimmerSetVisibleBrightness);
                 // Step size and interval (ms) for each dimming step, passed to the wrapper.
                 const byte stepsize = 5;
                 const uint interval = 200u;
@@ -38,7 +37,7 @@ namespace TvClient
                     stepsize,
                     interval,
                     1,
-                    setVisibleBrightnessDelegate,
+                    DimmerSetVisibleBrightness,
                     DimmerGetVisibleBrightness,
                     DimmerUpdateKnxStatus);
             }
@@ -120,9 +119,7 @@ namespace TvClient
             // Clearing the cache makes the next run start from the TV's real volume, which may
             // have changed in the meantime.
             lastBrightness = null;
-            var dimmingFinishedArgs = new DimmingFinishedArgs();
-            dimmingFinishedArgs.Brightness = brightness;
-            DimmingFinished(this, dimmingFinishedArgs);
+            DimmingFinished(this, new DimmingFinishedArgs { Brightness = brightness });
         }
 
         public void Dispose()

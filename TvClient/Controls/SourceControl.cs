@@ -39,12 +39,11 @@ namespace TvClient.Controls
         public string GetCurrentSource()
         {
             var sourceInfoProvider = new SourceInfoProvider();
-            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             try
             {
                 var playbackResponse = new CurrentPlaybackResponse();
 
-                doc = GetResponseResult(RequestType.GetCurrentPlayback, "GetCurrentPlayback");
+                var doc = GetResponseResult(RequestType.GetCurrentPlayback, "GetCurrentPlayback");
 
                 var mode = playbackResponse.GetMode(doc);
                 

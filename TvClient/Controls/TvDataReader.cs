@@ -49,9 +49,7 @@ namespace TvClient.Controls
                 var xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response);
-                var responseObj = new DeviceDataResponse(xmlDoc);
-
-                return responseObj;
+                return new DeviceDataResponse(xmlDoc);
             }
             catch (Exception ex)
             {

@@ -45,9 +45,7 @@ namespace TvClient.Controls
                 var xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response);
-                var responseObj = new SettingsResponse(xmlDoc);
-
-                return responseObj;
+                return new SettingsResponse(xmlDoc);
             }
             catch (Exception)
             {
