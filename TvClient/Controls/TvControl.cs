@@ -415,7 +415,7 @@ namespace TvClient.Controls
             }
             else
             {
-                SetVolume(255);
+                SetVolume(Byte.MaxValue);
             }
         }
 
